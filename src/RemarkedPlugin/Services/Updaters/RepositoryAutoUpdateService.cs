@@ -5,7 +5,7 @@ using Data.Enums;
 using Data.Helpers;
 using Get.Front.RemarkedPlugin.Abstractions;
 using Get.Front.RemarkedPlugin.Helpers;
-using Get.Front.SamplePlugin.Dtos;
+using Get.Front.RemarkedPlugin.Dtos;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

@@ -1,0 +1,6 @@
+namespace Data.Abstractions
+{
+    public interface IConsoleAppMessageData
+    {
+    }
+}

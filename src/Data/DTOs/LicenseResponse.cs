@@ -1,0 +1,10 @@
+using Data.Enums;
+
+namespace Data.DTOs
+{
+    public class LicenseResponse
+    {
+        public int PluginId { get; set; }
+        public LicenseType Type { get; set; }
+    }
+}

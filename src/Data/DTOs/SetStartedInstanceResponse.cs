@@ -1,0 +1,6 @@
+namespace Data.DTOs
+{
+    public class SetStartedInstanceResponse
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace Data.Enums
+{
+    public enum LicenseType
+    {
+        Full,
+        InfoService
+    }
+}

@@ -1,0 +1,11 @@
+namespace Data.Enums
+{
+    public enum UpdateSource
+    {
+        Forced,
+        InTime,
+        WhenCafeSessionClosed,
+        FromCommand,
+        FromServer
+    }
+}

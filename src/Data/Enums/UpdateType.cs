@@ -1,0 +1,9 @@
+namespace Data.Enums
+{
+    public enum UpdateType
+    {
+        AutomaticAsync,
+        AutomaticSyncInTime,
+        AutomaticWhenCafeSessionIsClosed
+    }
+}

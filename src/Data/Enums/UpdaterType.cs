@@ -1,0 +1,8 @@
+namespace Data.Enums
+{
+    public enum UpdaterType
+    {
+        Http,
+        Server
+    }
+}

@@ -1,0 +1,8 @@
+namespace Get.Front.RemarkedPlugin.Helpers
+{
+    public enum PathItemType
+    {
+        FOLDER,
+        FILE
+    }
+}
