@@ -1,10 +1,11 @@
 using FrontHost;
-using Get.Front.RemarkedPlugin.Abstractions;
 using Get.Front.RemarkedPlugin.Helpers;
-using Get.Front.RemarkedPlugin.Services;
 using Microsoft.Extensions.DependencyInjection;
 using System;
 using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
 using System.Text.Json;
 
 namespace Get.Front.RemarkedPlugin.Tests
@@ -24,12 +25,56 @@ namespace Get.Front.RemarkedPlugin.Tests
                 + $"10:00:01 INFO Started ParentProcessId=4321\n10:00:01 INFO License key {Hwid} checked\n");
             File.WriteAllText(Path.Combine(DataFolder, "config.xml"), "<config><serverUrl>http://127.0.0.1:9042/RESTO</serverUrl></config>");
             Host.Setup(PluginFolder, DataFolder);
-            DependencyInjectionHelper.ServiceProvider = new ServiceCollection()
-                .AddSingleton<IPluginLogger, IikoSdkPluginLoggingService>()
-                .BuildServiceProvider();
+            UseProgramServices();
         }
 
         public static string Log => File.ReadAllText(Path.Combine(DataFolder, "Logs", $"plugin-{Path.GetFileName(PluginFolder.TrimEnd('/'))}.log"));
+
+        // Puts a copy of the instance stand-in, with the given file version, into a folder beside the plug-in.
+        public static string AddInstance(string folderName, string fileVersion)
+        {
+            var folder = Path.Combine(SettingsHelper.LocalPath, folderName);
+            Directory.CreateDirectory(folder);
+            var configuration = Path.GetFileName(Path.GetDirectoryName(PluginFolder.TrimEnd('/')));
+            var dll = File.ReadAllBytes(Path.Combine(PluginFolder, "../../../../stubs/Instance/bin", configuration, "net48/Instance.dll"));
+            var from = Encoding.Unicode.GetBytes("1.0.100");
+            for (int i = 0; i <= dll.Length - from.Length; i++)
+            {
+                if (dll.Skip(i).Take(from.Length).SequenceEqual(from))
+                {
+                    Encoding.Unicode.GetBytes(fileVersion).CopyTo(dll, i);
+                }
+            }
+            File.WriteAllBytes(Path.Combine(folder, "Instance.dll"), dll);            return folder;
+        }
+
+        public static void RemoveInstances()
+        {
+            foreach (var folder in Directory.GetDirectories(SettingsHelper.LocalPath, "instance*"))
+            {
+                Directory.Delete(folder, true);
+            }
+            File.Delete(Path.Combine(PluginFolder, "instance-config.json"));
+        }
+
+        public static void WaitFor(Func<bool> condition, string what)
+        {
+            var deadline = DateTime.Now.AddSeconds(20);
+            while (!condition())
+            {
+                if (DateTime.Now > deadline)
+                {
+                    throw new TimeoutException($"{what} not seen in the log:\n{Log}");
+                }
+                Thread.Sleep(100);
+            }
+        }
+
+        // The program's own services, for a test that works behind the start class.
+        public static void UseProgramServices()
+        {
+            DependencyInjectionHelper.ServiceProvider = Services.RemarkedPlugin.CreateServiceProvider().CreateScope().ServiceProvider;
+        }
 
         public static void Init()
         {

@@ -14,6 +14,8 @@ namespace Get.Front.RemarkedPlugin.Tests
 
         public TestServer(int status, string body)
         {
+            Status = status;
+            Body = body;
             Url = $"http://127.0.0.1:{FreePort()}/";
             _listener.Prefixes.Add(Url);
             _listener.Start();
@@ -23,8 +25,8 @@ namespace Get.Front.RemarkedPlugin.Tests
                 {
                     var context = await _listener.GetContextAsync();
                     LastRequest = new StreamReader(context.Request.InputStream).ReadToEnd();
-                    context.Response.StatusCode = status;
-                    var bytes = Encoding.UTF8.GetBytes(body);
+                    context.Response.StatusCode = Status;
+                    var bytes = Encoding.UTF8.GetBytes(Body);
                     context.Response.OutputStream.Write(bytes, 0, bytes.Length);
                     context.Response.Close();
                 }
@@ -33,6 +35,8 @@ namespace Get.Front.RemarkedPlugin.Tests
 
         public string Url { get; }
         public string LastRequest { get; private set; }
+        public int Status { get; set; }
+        public string Body { get; set; }
 
         public static int FreePort()
         {

@@ -29,7 +29,21 @@ namespace Get.Front.RemarkedPlugin.Services
 
         public RemarkedPlugin()
         {
-            _serviceProvider = new ServiceCollection()
+            _serviceProvider = CreateServiceProvider();
+            DependencyInjectionHelper.ServiceProvider = _serviceProvider;
+            _logger = _serviceProvider.GetService<IPluginLogger>();
+
+            SettingsHelper.CheckAndOverrideSettings();
+
+            if (Task.Run(Start).GetAwaiter().GetResult())
+            {
+                _rebootTimer = new Timer(OnTimer, null, TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(1));
+            }
+        }
+
+        internal static ServiceProvider CreateServiceProvider()
+        {
+            return new ServiceCollection()
                 .AddSingleton<IikoSdkPluginLoggingService>()
                 .AddSingleton<IPluginLogger>(sp => sp.GetService<IikoSdkPluginLoggingService>())
                 .AddSingleton<ILoggerService>(sp => sp.GetService<IikoSdkPluginLoggingService>())
@@ -41,15 +55,6 @@ namespace Get.Front.RemarkedPlugin.Services
                 .AddScoped<IPluginInstanceHandler, MefPluginInstanceHandler>()
                 .AddScoped(CreateUpdateService)
                 .BuildServiceProvider();
-            DependencyInjectionHelper.ServiceProvider = _serviceProvider;
-            _logger = _serviceProvider.GetService<IPluginLogger>();
-
-            SettingsHelper.CheckAndOverrideSettings();
-
-            if (Task.Run(Start).GetAwaiter().GetResult())
-            {
-                _rebootTimer = new Timer(OnTimer, null, TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(1));
-            }
         }
 
         private async Task<bool> Start()
