@@ -96,7 +96,8 @@ namespace Get.Front.RemarkedPlugin.Tests
                 partnersUrl = monitoringUrl + "partners",
                 wsUrl = monitoringUrl.Replace("http", "ws") + "ws",
                 updaterType,
-                allowPreview
+                allowPreview,
+                updaterFullName = Path.Combine(PluginFolder, "Updater.exe")
             });
         }
     }

@@ -168,6 +168,10 @@ static async Task<string?> Receive(WebSocket socket)
 
 string? ReadData(string name) => File.Exists(Path.Combine(data, name)) ? File.ReadAllText(Path.Combine(data, name)) : null;
 
-IResult DataResult(string name) => ReadData(name) is { } json ? Results.Content(json, "application/json") : Results.NotFound();
+IResult DataResult(string name)
+{
+    Log($"Sent {name}");
+    return ReadData(name) is { } json ? Results.Content(json, "application/json") : Results.NotFound();
+}
 
 static void Log(string message) => Console.WriteLine($"{DateTime.Now:HH:mm:ss} {message}");
