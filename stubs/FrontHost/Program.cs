@@ -38,9 +38,9 @@ namespace FrontHost
                 {
                     PluginContext.Notifications.CloseCafeSession();
                 }
-                else if (int.TryParse(input, out var number) && number > 0 && number <= buttons.Count)
+                else if (int.TryParse(input, out var number) && number > 0 && number <= PluginContext.Operations.PluginsMenu.Count)
                 {
-                    buttons[number - 1].Callback((null, null));
+                    PluginContext.Operations.PluginsMenu[number - 1].Callback((null, null));
                 }
             }
 

@@ -138,12 +138,14 @@ namespace Get.Front.RemarkedPlugin.Services
             foreach (var instance in this.Instances)
             {
                 instance.OnRequestRebootFromInstance += OnRequestRebootFromInstance;
-                instance.OnConfigChangedFromInstance += OnConfigChangedFromInstance;
+                instance.OnConfigChangedFromInstance += ConfigChangedFromInstance;
                 instance.OnNeedConfigInstance += OnNeedConfigInstance;
 
                 instance.Init();
             }
         }
+        private void ConfigChangedFromInstance(object sender, InstanceConfigurations e) => OnConfigChangedFromInstance?.Invoke(sender, e);
+
         private void OnRequestRebootFromInstance(object sender, bool e)
         {
             SettingsHelper.ChangeIsNeedRebootProp();
@@ -187,7 +189,7 @@ namespace Get.Front.RemarkedPlugin.Services
             {
                 foreach (var instance in Instances)
                 {
-                    instance.OnConfigChangedFromInstance -= OnConfigChangedFromInstance;
+                    instance.OnConfigChangedFromInstance -= ConfigChangedFromInstance;
 
                     if (!instance.IsStopped)
                     {

@@ -52,6 +52,7 @@ namespace Get.Front.RemarkedPlugin.Services
                 .AddSingleton<ILicenseService, LicenseService>()
                 .AddSingleton<IConsoleAppHandler, ConsoleAppHandler>()
                 .AddSingleton<IFileRepositoryService, FileRepositoryService>()
+                .AddScoped<IServerConnector, ServerConnector>()
                 .AddScoped<IPluginInstanceHandler, MefPluginInstanceHandler>()
                 .AddScoped(CreateUpdateService)
                 .BuildServiceProvider();
