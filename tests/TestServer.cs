@@ -25,6 +25,7 @@ namespace Get.Front.RemarkedPlugin.Tests
                 {
                     var context = await _listener.GetContextAsync();
                     LastRequest = new StreamReader(context.Request.InputStream).ReadToEnd();
+                    RequestCount++;
                     context.Response.StatusCode = Status;
                     var bytes = Encoding.UTF8.GetBytes(Body);
                     context.Response.OutputStream.Write(bytes, 0, bytes.Length);
@@ -35,6 +36,7 @@ namespace Get.Front.RemarkedPlugin.Tests
 
         public string Url { get; }
         public string LastRequest { get; private set; }
+        public int RequestCount { get; private set; }
         public int Status { get; set; }
         public string Body { get; set; }
 
