@@ -45,7 +45,7 @@ namespace Get.Front.RemarkedPlugin.Tests
             finally
             {
                 Directory.Delete(folder, true);
-                Directory.Delete(SettingsHelper.СashServerPath, true);
+                Directory.Delete(pluginConfigs, true);
             }
         }
 
