@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Text;
-using System.Threading;
 
 namespace Get.Front.RemarkedPlugin.Tests
 {
@@ -58,17 +57,9 @@ namespace Get.Front.RemarkedPlugin.Tests
             _process.StandardInput.WriteLine(command);
         }
 
-        public void WaitFor(string text, int seconds = 20)
+        public void WaitFor(string text)
         {
-            var deadline = DateTime.Now.AddSeconds(seconds);
-            while (!Output.Contains(text))
-            {
-                if (DateTime.Now > deadline)
-                {
-                    throw new TimeoutException($"'{text}' not seen in:\n{Output}");
-                }
-                Thread.Sleep(100);
-            }
+            TestHost.WaitFor(() => Output.Contains(text), $"'{text}'", () => Output);
         }
 
         public void Dispose()

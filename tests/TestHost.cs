@@ -57,14 +57,14 @@ namespace Get.Front.RemarkedPlugin.Tests
             File.Delete(Path.Combine(PluginFolder, "instance-config.json"));
         }
 
-        public static void WaitFor(Func<bool> condition, string what)
+        public static void WaitFor(Func<bool> condition, string what, Func<string> seen = null)
         {
             var deadline = DateTime.Now.AddSeconds(20);
             while (!condition())
             {
                 if (DateTime.Now > deadline)
                 {
-                    throw new TimeoutException($"{what} not seen in the log:\n{Log}");
+                    throw new TimeoutException($"{what} not seen in:\n{(seen ?? (() => Log))()}");
                 }
                 Thread.Sleep(100);
             }
