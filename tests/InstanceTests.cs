@@ -94,5 +94,27 @@ namespace Get.Front.RemarkedPlugin.Tests
                 }
             }
         }
+
+        [Fact]
+        public void StubUpdateService_LicenceRefusedOnRecheck_RebootShutsDown()
+        {
+            TestHost.AddInstance("instance_1", "1.0.099");
+            using (var licenseServer = new TestServer(202, "{\"pluginId\": 7, \"type\": \"InfoService\"}"))
+            {
+                TestHost.WriteSettings(licenseServer.Url, licenseServer.Url);
+                using (new Services.RemarkedPlugin())
+                {
+                    PluginContext.ShutdownReason = null;
+                    var messageCount = PluginContext.Operations.Messages.Count;
+                    licenseServer.Status = 403;
+                    licenseServer.Body = "";
+
+                    DependencyInjectionHelper.GetService<IUpdateService>().CheckUpdates(UpdateSource.InTime).Wait();
+
+                    TestHost.WaitFor(() => PluginContext.ShutdownReason == "Unlicensed", "Shutdown");
+                    Assert.Contains(PluginContext.Operations.Messages.Skip(messageCount), m => m.Contains(Properties.Resource.UnlicensedError));
+                }
+            }
+        }
     }
 }

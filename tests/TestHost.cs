@@ -45,7 +45,8 @@ namespace Get.Front.RemarkedPlugin.Tests
                     Encoding.Unicode.GetBytes(fileVersion).CopyTo(dll, i);
                 }
             }
-            File.WriteAllBytes(Path.Combine(folder, "Instance.dll"), dll);            return folder;
+            File.WriteAllBytes(Path.Combine(folder, "Instance.dll"), dll);
+            return folder;
         }
 
         public static void RemoveInstances()

@@ -114,6 +114,10 @@ namespace Get.Front.RemarkedPlugin.Services.Updaters
             {
                 return LicenseType.Full;
             }
+            if (statusType == System.Net.HttpStatusCode.Forbidden)
+            {
+                return (LicenseType)(-1);
+            }
 
             return response.Type;
         }
