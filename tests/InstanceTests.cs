@@ -38,7 +38,7 @@ namespace Get.Front.RemarkedPlugin.Tests
                     button.Callback((null, null));
 
                     Assert.Contains("Instance: Execute", NewLog());
-                    TestHost.WaitFor(() => NewLog().Split(new[] { "Using instance[" }, StringSplitOptions.None).Length == 3, "Reload");
+                    TestHost.WaitFor(() => NewLog().Split(new[] { "Using instance[" }, StringSplitOptions.None).Length == 3 && PluginContext.Operations.PluginsMenu.Count == 1, "Reload");
                     Assert.Contains("Instance: BeforeReboot from Dispose", NewLog());
                     Assert.False(SettingsHelper.IsNeedReboot);
                 }
@@ -88,7 +88,7 @@ namespace Get.Front.RemarkedPlugin.Tests
 
                     updateService.CheckUpdates(UpdateSource.InTime).Wait();
 
-                    TestHost.WaitFor(() => TestHost.Log.Substring(logStart).Contains("Using instance["), "Reboot");
+                    TestHost.WaitFor(() => TestHost.Log.Substring(logStart).Contains("Using instance[") && PluginContext.Operations.PluginsMenu.Count == 1, "Reboot");
                     Assert.Equal(LicenseType.Full, Services.RemarkedPlugin.LicenseType);
                     Assert.IsType<Services.Updaters.RepositoryAutoUpdateService>(DependencyInjectionHelper.GetService<IUpdateService>());
                 }

@@ -45,6 +45,7 @@ namespace Get.Front.RemarkedPlugin.Tests
                 _monitoring.WaitFor("\"method\":\"Register\",\"data\":{\"pluginId\":9");
                 WaitForLog("Instance: Init with config {\"main\":{\"greeting\":\"from server\",\"changeConfig\":true}");
 
+                TestHost.WaitFor(() => PluginContext.Operations.PluginsMenu.Count == 1, "Execute button");
                 PluginContext.Operations.PluginsMenu.Single().Callback((null, null));
                 _monitoring.WaitFor("\"method\":\"SendUpdatedConfig\",\"data\":{\"main\":{\"greeting\":\"from server\",\"changeConfig\":true,\"changedAt\"");
 

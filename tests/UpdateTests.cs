@@ -44,7 +44,7 @@ namespace Get.Front.RemarkedPlugin.Tests
                     Assert.True(File.Exists(Path.Combine(SettingsHelper.LocalPath, "instance_1.0.200.0", "Instance.dll")));
                     Assert.Contains("[INFO message from RemarkedPlugin] Instance updated to version 1.0.200.0", PluginContext.Operations.Messages);
                     TestHost.WaitFor(() => TestHost.Log.Substring(logStart).Contains("Rebooting the plugin"), "Reboot");
-                    TestHost.WaitFor(() => TestHost.Log.Substring(logStart).LastIndexOf("Using instance[1.0.200.0]") > TestHost.Log.Substring(logStart).IndexOf("Rebooting"), "Reload");
+                    TestHost.WaitFor(() => TestHost.Log.Substring(logStart).LastIndexOf("Using instance[1.0.200.0]") > TestHost.Log.Substring(logStart).IndexOf("Rebooting") && PluginContext.Operations.PluginsMenu.Count == 1, "Reload");
                     _monitoring.WaitFor("Plug-in 7 started instance version 1.0.200.0");
                 }
             }
