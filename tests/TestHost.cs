@@ -92,7 +92,7 @@ namespace Get.Front.RemarkedPlugin.Tests
         {
             WriteSettings(new
             {
-                monitoringServiceUrl = monitoringUrl,
+                monitoringServiceUrl = monitoringUrl.TrimEnd('/'),
                 checkLicenseUrl,
                 partnersUrl = monitoringUrl + "partners",
                 wsUrl = monitoringUrl.Replace("http", "ws") + "ws",

@@ -51,7 +51,7 @@ namespace Get.Front.RemarkedPlugin.Services.Updaters
             using var scopedService = DependencyInjectionHelper.GetScopedService<IExternalServiceClient>();
 
             return await scopedService.Get<SetStartedInstanceResponse>(
-                $"{SettingsHelper.MonitoringServiceUrl}api/v1/plugins/{RemarkedPlugin.PluginId}/version/set/{_pluginInstanceHandler.InstanceVersion}");
+                $"{SettingsHelper.MonitoringServiceUrl}/api/v1/plugins/{RemarkedPlugin.PluginId}/version/set/{_pluginInstanceHandler.InstanceVersion}");
         }
         protected override void TryInitExtended()
         {
