@@ -32,7 +32,6 @@ namespace Get.Front.RemarkedPlugin.Tests
             var archiveSource = TestHost.AddInstance("instance_archive", "1.0.200");
             ZipFile.CreateFromDirectory(archiveSource, Path.Combine(_monitoring.DataFolder, "files", "instance_1.0.200.0.zip"));
             Directory.Delete(archiveSource, true);
-            File.WriteAllText(Path.Combine(_monitoring.DataFolder, "repo.json"), $"{{\"downloadPluginUrl\": \"{_monitoring.Url}files\"}}");
             File.WriteAllText(Path.Combine(_monitoring.DataFolder, "rules.json"), "[{\"version\": \"1.0.200.0\", \"sdkVersions\": [\"V9\"], \"mainPluginVersion\": \"1.0.0.0\"}]");
             using (var licenseServer = new TestServer(202, "{\"pluginId\": 7, \"type\": \"Full\"}"))
             {
@@ -41,9 +40,11 @@ namespace Get.Front.RemarkedPlugin.Tests
 
                 using (new Services.RemarkedPlugin())
                 {
+                    // The repository URLs are not served yet: the first start fails, the timer tries again.
+                    File.WriteAllText(Path.Combine(_monitoring.DataFolder, "repo.json"), $"{{\"downloadPluginUrl\": \"{_monitoring.Url}files\"}}");
+                    TestHost.WaitFor(() => TestHost.Log.Substring(logStart).Contains("Rebooting the plugin"), "Reboot");
                     Assert.True(File.Exists(Path.Combine(SettingsHelper.LocalPath, "instance_1.0.200.0", "Instance.dll")));
                     Assert.Contains("[INFO message from RemarkedPlugin] Instance updated to version 1.0.200.0", PluginContext.Operations.Messages);
-                    TestHost.WaitFor(() => TestHost.Log.Substring(logStart).Contains("Rebooting the plugin"), "Reboot");
                     TestHost.WaitFor(() => TestHost.Log.Substring(logStart).LastIndexOf("Using instance[1.0.200.0]") > TestHost.Log.Substring(logStart).IndexOf("Rebooting") && PluginContext.Operations.PluginsMenu.Count == 1, "Reload");
                     _monitoring.WaitFor("Plug-in 7 started instance version 1.0.200.0");
                 }

@@ -97,6 +97,8 @@ namespace Get.Front.RemarkedPlugin.Services
             catch (Exception ex)
             {
                 _logger.Error(ex);
+                _updateService.Dispose();
+                _isInstanceStarted = false;
             }
         }
 

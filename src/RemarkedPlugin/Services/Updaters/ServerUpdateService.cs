@@ -37,6 +37,7 @@ namespace Get.Front.RemarkedPlugin.Services.Updaters
 
         protected override void TryInitExtended()
         {
+            _pluginInstanceHandler.OnNeedConfigInstance -= this.OnNeedConfigInstance;
             _pluginInstanceHandler.OnNeedConfigInstance += this.OnNeedConfigInstance;
         }
         protected override Task<SetStartedInstanceResponse> SendStartedInstanceVersionAsync()
