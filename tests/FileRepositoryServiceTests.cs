@@ -23,7 +23,7 @@ namespace Get.Front.RemarkedPlugin.Tests
             var folder = Path.Combine(SettingsHelper.LocalPath, "listing");
             Directory.CreateDirectory(Path.Combine(folder, "sub"));
             File.WriteAllBytes(Path.Combine(folder, "a.bin"), new byte[1536]);
-            var pluginConfigs = Path.Combine(SettingsHelper.СashServerPath, "PluginConfigs", SettingsHelper.FullPluginName);
+            var pluginConfigs = Path.Combine(SettingsHelper.CashServerPath, "PluginConfigs", SettingsHelper.FullPluginName);
             Directory.CreateDirectory(pluginConfigs);
             try
             {

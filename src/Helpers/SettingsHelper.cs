@@ -21,7 +21,7 @@ namespace Get.Front.RemarkedPlugin.Helpers
         public static string PluginName { get; private set; } = "RemarkedPlugin";
         public static string FullPluginName { get; private set; } = $"Get.Front.{PluginName}";
         public static string LocalPath { get; private set; } = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-        public static string СashServerPath { get; private set; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "iiko/CashServer");
+        public static string CashServerPath { get; private set; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "iiko/CashServer");
         public static Version MainPluginVersion { get; } = Assembly.GetExecutingAssembly().GetName().Version;
         public static string MonitoringServiceUrl { get; set; } = "https://plugins-monitoring.example/";
         public static string CheckLicenseUrl { get; private set; } = $"{MonitoringServiceUrl}api/v1/plugins/license/check";

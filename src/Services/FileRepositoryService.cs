@@ -398,7 +398,7 @@ namespace Get.Front.RemarkedPlugin.Services
             if (relativePath.StartsWith(_cashServerPath, StringComparison.OrdinalIgnoreCase))
             {
                 // Map cashServer to the path where the cash server app is located
-                return EnsureWithinBasePath(SettingsHelper.СashServerPath, relativePath.Replace(_cashServerPath, SettingsHelper.СashServerPath));
+                return EnsureWithinBasePath(SettingsHelper.CashServerPath, relativePath.Replace(_cashServerPath, SettingsHelper.CashServerPath));
             }
             else if (relativePath.StartsWith(_pluginPath, StringComparison.OrdinalIgnoreCase))
             {
