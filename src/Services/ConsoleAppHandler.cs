@@ -88,7 +88,7 @@ namespace Get.Front.RemarkedPlugin.Services
             }
             else if (message.Contains("[ERROR]"))
             {
-                ((ILoggerService)_logger).Error(message.Replace("[ERROR] ", ""));
+                _logger.Error(message.Replace("[ERROR] ", ""));
             }
             else if (message.Contains("[INFO_MESSAGE]"))
             {
@@ -107,7 +107,7 @@ namespace Get.Front.RemarkedPlugin.Services
             else if (message.Contains("[ERROR_MESSAGE]"))
             {
                 message = GetDecodedString(message.Replace("[ERROR_MESSAGE] ", ""));
-                ((ILoggerService)_logger).Error(message);
+                _logger.Error(message);
 
                 PluginContext.Operations.AddErrorMessage(message, SettingsHelper.PluginName);
             }
