@@ -119,8 +119,8 @@ namespace Get.Front.RemarkedPlugin.Services
 
         private string GetDecodedString(string text)
         {
-            var enumValueBytes = Encoding.GetEncoding(1251).GetBytes(text);
-            return Encoding.GetEncoding("CP866").GetString(enumValueBytes);
+            var textBytes = Encoding.GetEncoding(1251).GetBytes(text);
+            return Encoding.GetEncoding("CP866").GetString(textBytes);
         }
     }
 }
