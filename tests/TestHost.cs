@@ -28,7 +28,18 @@ namespace Get.Front.RemarkedPlugin.Tests
             UseProgramServices();
         }
 
-        public static string Log => File.ReadAllText(Path.Combine(DataFolder, "Logs", $"plugin-{Path.GetFileName(PluginFolder.TrimEnd('/'))}.log"));
+        // Read with the file open for writing too, so the host's log append never meets a sharing violation.
+        public static string Log
+        {
+            get
+            {
+                using (var stream = new FileStream(Path.Combine(DataFolder, "Logs", $"plugin-{Path.GetFileName(PluginFolder.TrimEnd('/'))}.log"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                using (var reader = new StreamReader(stream))
+                {
+                    return reader.ReadToEnd();
+                }
+            }
+        }
 
         // Puts a copy of the instance stand-in, with the given file version, into a folder beside the plug-in.
         public static string AddInstance(string folderName, string fileVersion)
