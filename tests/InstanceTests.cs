@@ -36,6 +36,7 @@ namespace Get.Front.RemarkedPlugin.Tests
                     var button = PluginContext.Operations.PluginsMenu.Single(b => b.Caption == "RemarkedPlugin: Execute");
 
                     button.Callback((null, null));
+                    button.Callback((null, null));
 
                     Assert.Contains("Instance: Execute", NewLog());
                     TestHost.WaitFor(() => NewLog().Split(new[] { "Using instance[" }, StringSplitOptions.None).Length == 3 && PluginContext.Operations.PluginsMenu.Count == 1, "Reload");

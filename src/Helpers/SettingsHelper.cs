@@ -115,9 +115,9 @@ namespace Get.Front.RemarkedPlugin.Helpers
                 : null;
         }
 
-        public static void ChangeIsNeedRebootProp()
+        public static void ChangeIsNeedRebootProp(bool isNeedReboot = true)
         {
-            IsNeedReboot = !IsNeedReboot;
+            IsNeedReboot = isNeedReboot;
         }
 
         public static void ChangeUpdateSettings(UpdateSettingsInfo updateSettingsInfo)

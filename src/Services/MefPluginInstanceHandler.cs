@@ -148,7 +148,7 @@ namespace Get.Front.RemarkedPlugin.Services
 
         private void OnRequestRebootFromInstance(object sender, bool e)
         {
-            SettingsHelper.ChangeIsNeedRebootProp();
+            SettingsHelper.ChangeIsNeedRebootProp(e);
         }
 
         public void Execute((Resto.Front.Api.UI.IViewManager viewManager, Resto.Front.Api.IReceiptPrinter receiptPrinter) tuple)

@@ -113,7 +113,7 @@ namespace Get.Front.RemarkedPlugin.Services
             {
                 if (SettingsHelper.IsNeedReboot)
                 {
-                    SettingsHelper.ChangeIsNeedRebootProp();
+                    SettingsHelper.ChangeIsNeedRebootProp(false);
                     _logger.Info("Rebooting the plugin");
                     _scope.Dispose();
                     Start().GetAwaiter().GetResult();
