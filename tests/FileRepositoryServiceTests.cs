@@ -50,7 +50,7 @@ namespace Get.Front.RemarkedPlugin.Tests
         }
 
         [Fact]
-        public void SendFilesAsync_SkipsFilesOverTheLimit_SplitsTheRestIntoArchivesUnderIt()
+        public void SendFilesAsync_SkipsMissingFilesAndFilesOverTheLimit_SplitsTheRestIntoArchivesUnderIt()
         {
             var folder = Path.Combine(SettingsHelper.LocalPath, "big");
             Directory.CreateDirectory(folder);
@@ -65,7 +65,7 @@ namespace Get.Front.RemarkedPlugin.Tests
             {
                 using (var server = new TestServer(200, ""))
                 {
-                    Assert.True(_service.SendFilesAsync(server.Url, new[] { "a.log", "b.log", "c.log" }.Select(f => $"pluginPath/big/{f}").ToList()).Result);
+                    Assert.True(_service.SendFilesAsync(server.Url, new[] { "a.log", "b.log", "c.log", "missing.log" }.Select(f => $"pluginPath/big/{f}").ToList()).Result);
                     Assert.Equal(2, server.RequestCount);
                     Assert.Contains("filename=\"Files_[1]_", server.LastRequest);
                 }

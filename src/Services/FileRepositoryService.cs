@@ -87,7 +87,7 @@ namespace Get.Front.RemarkedPlugin.Services
 
             // Resolve existing files
             var existingFiles = filesFullNames
-                .Select(ResolveFullFileName)
+                .Select(ResolvePathName)
                 .Where(File.Exists)
                 .ToList();
 
