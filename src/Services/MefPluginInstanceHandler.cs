@@ -139,12 +139,13 @@ namespace Get.Front.RemarkedPlugin.Services
             {
                 instance.OnRequestRebootFromInstance += OnRequestRebootFromInstance;
                 instance.OnConfigChangedFromInstance += ConfigChangedFromInstance;
-                instance.OnNeedConfigInstance += OnNeedConfigInstance;
+                instance.OnNeedConfigInstance += NeedConfigInstance;
 
                 instance.Init();
             }
         }
         private void ConfigChangedFromInstance(object sender, InstanceConfigurations e) => OnConfigChangedFromInstance?.Invoke(sender, e);
+        private void NeedConfigInstance(object sender, ConfigInstanceEventArgs e) => OnNeedConfigInstance?.Invoke(sender, e);
 
         private void OnRequestRebootFromInstance(object sender, bool e)
         {
@@ -190,6 +191,8 @@ namespace Get.Front.RemarkedPlugin.Services
                 foreach (var instance in Instances)
                 {
                     instance.OnConfigChangedFromInstance -= ConfigChangedFromInstance;
+                    instance.OnRequestRebootFromInstance -= OnRequestRebootFromInstance;
+                    instance.OnNeedConfigInstance -= NeedConfigInstance;
 
                     if (!instance.IsStopped)
                     {
