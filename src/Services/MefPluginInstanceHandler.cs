@@ -22,6 +22,7 @@ namespace Get.Front.RemarkedPlugin.Services
         private readonly List<IDisposable> _subscriptions;
         private AggregateCatalog _catalog;
         private CompositionContainer _container;
+        private ResolveEventHandler _assemblyResolve;
 
         public MefPluginInstanceHandler(IPluginLogger logger, IUpdateService updateService)
         {
@@ -108,13 +109,14 @@ namespace Get.Front.RemarkedPlugin.Services
         private void LoadPlugin(KeyValuePair<string, Version> maxVersionAssembly)
         {
 #pragma warning disable S2674
-            AppDomain.CurrentDomain.AssemblyResolve += (sender, args) =>
+            _assemblyResolve = (sender, args) =>
             {
                 AssemblyName assemblyName = new AssemblyName(args.Name);
                 string pluginPath = Path.Combine(InstancePath, $"{assemblyName.Name}.dll");
 
                 return File.Exists(pluginPath) ? Assembly.LoadFile(pluginPath) : null;
             };
+            AppDomain.CurrentDomain.AssemblyResolve += _assemblyResolve;
 #pragma warning restore S2674
 
             _logger.Info($"Using instance[{maxVersionAssembly.Value}] from '{Path.GetFileName(InstancePath)}'");
@@ -205,6 +207,7 @@ namespace Get.Front.RemarkedPlugin.Services
         public void Dispose()
         {
             this.BeforeReboot(nameof(Dispose));
+            AppDomain.CurrentDomain.AssemblyResolve -= _assemblyResolve;
             _subscriptions?.ForEach(s => s?.Dispose());
         }
     }
