@@ -69,6 +69,7 @@ namespace Get.Front.RemarkedPlugin.Tests
 
                 _monitoring.Type("sysinfo");
                 _monitoring.WaitFor("\"computerCurrentSystemLoadInfo\":{\"CpuUsage\"");
+                _monitoring.WaitFor($"GB / {new DriveInfo("/").TotalSize / (1024.0 * 1024 * 1024):N1}GB");
             }
         }
 

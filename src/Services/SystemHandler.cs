@@ -187,7 +187,7 @@ namespace Get.Front.RemarkedPlugin.Services
                     if (drive.IsReady)
                     {
                         long used = drive.TotalSize - drive.TotalFreeSpace;
-                        disks.Add($"{drive.Name}: {used / (1024 * 1024 * 1024):N1}GB / {drive.TotalSize / (1024 * 1024 * 1024):N1}GB");
+                        disks.Add($"{drive.Name}: {used / (1024.0 * 1024 * 1024):N1}GB / {drive.TotalSize / (1024.0 * 1024 * 1024):N1}GB");
                     }
                 }
                 return disks;
@@ -235,9 +235,10 @@ namespace Get.Front.RemarkedPlugin.Services
             {
                 string result = "";
 
-                var temp = new ManagementObjectSearcher(@"root\WMI", "SELECT * FROM MSAcpi_ThermalZoneTemperature");
+                using var temp = new ManagementObjectSearcher(@"root\WMI", "SELECT * FROM MSAcpi_ThermalZoneTemperature");
+                using var sensors = temp.Get();
 
-                foreach (var sensor in temp.Get())
+                foreach (var sensor in sensors)
                 {
                     double celsius = (Convert.ToDouble(sensor["CurrentTemperature"]) - 2732) / 10.0;
                     result += $"{celsius:N1}°C ";
