@@ -293,6 +293,7 @@ namespace Get.Front.RemarkedPlugin.Services
                 catch (IOException ex) when (attempt < maxAttempts)
                 {
                     _logger?.Warn($"Archive attempt {attempt} failed: {ex.Message}");
+                    File.Delete(zipFilePath);
                     await Task.Delay(500 * attempt);
                 }
 
